@@ -72,7 +72,7 @@ namespace Dalvozo.Models
 
                 string cleanPath = _resimYolu;
 
-                // Absolute addresses keep only their path and are rehosted on the fixed domain,
+                // Absolute addresses keep only their path and are rehosted on the server's base address,
                 // dropping host and query. A value starting with "http" that is not a valid
                 // absolute URI makes the Uri constructor throw.
                 if (_resimYolu.StartsWith("http", StringComparison.OrdinalIgnoreCase))
@@ -86,7 +86,7 @@ namespace Dalvozo.Models
                     cleanPath = cleanPath.Replace("uploads/uploads", "uploads");
                 }
 
-                return $"https://dalvozo.example/{cleanPath}";
+                return $"{Sunucu.Adres("https://dalvozo.example")}/{cleanPath}";
             }
             // The setter stores the raw value and the getter rebuilds it, so reading back does not
             // return what was assigned.
@@ -155,7 +155,7 @@ namespace Dalvozo.Models
 
             // Normalize edilmiş path ile URL oluştur
             string clean = NormalizePath(path);
-            return $"https://dalvozo.example/{clean}";
+            return $"{Sunucu.Adres("https://dalvozo.example")}/{clean}";
         }
     }
 }

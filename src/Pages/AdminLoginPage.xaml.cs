@@ -43,7 +43,7 @@ namespace Dalvozo.Pages
                     new KeyValuePair<string, string>("password", password)
                 });
 
-                var resp = await http.PostAsync("https://panel.example/api/admin_login.php", content);
+                var resp = await http.PostAsync($"{Sunucu.Adres("https://panel.example")}/api/admin_login.php", content);
                 var responseStr = await resp.Content.ReadAsStringAsync();
 
                 LoginResponse? login = null;
@@ -118,7 +118,7 @@ namespace Dalvozo.Pages
                 {
                     using var http = new System.Net.Http.HttpClient();
                     http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-                    await http.PostAsync("https://panel.example/api/admin_logout.php", null);
+                    await http.PostAsync($"{Sunucu.Adres("https://panel.example")}/api/admin_logout.php", null);
                 }
                 // An empty string marks no session, and the IsNullOrEmpty check above relies on
                 // that, so a second Logout skips the server call.

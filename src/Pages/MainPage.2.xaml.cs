@@ -6,7 +6,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Dalvozo.Models;
-using Dalvozo.Services;
 
 namespace Dalvozo.Pages
 {
@@ -24,15 +23,9 @@ namespace Dalvozo.Pages
         private Label SatisfactionLabel;
         private Label VisitorCountLabel;
 
-        public MainPage()
-        {
-            InitializeComponent();
-            LoadData();
-        }
-
         /// <summary>
         /// Every listed field is assigned below, which lets the constructor treat them as non-null;
-        /// this must run before LoadData.
+        /// this must run before the loads start.
         /// </summary>
         [MemberNotNull(nameof(KategoriPicker), nameof(UstalarList), nameof(ServicesView), nameof(CommentsView),
             nameof(TotalUstaLabel), nameof(TotalServiceLabel), nameof(TotalCommentLabel), nameof(RequestsLabel),
@@ -59,6 +52,14 @@ namespace Dalvozo.Pages
             UstalarList = new CollectionView { SelectionMode = SelectionMode.Single };
             UstalarList.SelectionChanged += OnUstaSelected;
             UstalarList.SetBinding(ItemsView.ItemsSourceProperty, "Ustalar");
+            UstalarList.ItemTemplate = new DataTemplate(() =>
+            {
+                var ad = new Span();
+                ad.SetBinding(Span.TextProperty, "Ad");
+                var soyad = new Span();
+                soyad.SetBinding(Span.TextProperty, "Soyad");
+                return new Label { FontSize = 16, FormattedText = new FormattedString { Spans = { ad, new Span { Text = " " }, soyad } } };
+            });
             root.Children.Add(UstalarList);
 
             root.Children.Add(new Label
@@ -77,6 +78,16 @@ namespace Dalvozo.Pages
             };
             ServicesView.SetBinding(ItemsView.ItemsSourceProperty, "Services");
             ServicesView.ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) { Span = 2 };
+            ServicesView.ItemTemplate = new DataTemplate(() =>
+            {
+                var name = new Label { FontSize = 16, Padding = new Thickness(5) };
+                name.SetBinding(Label.TextProperty, "Name");
+                // Dokunma OnServiceTapped'e gider; hizmet etiketin BindingContext'inden okunur
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += OnServiceTapped;
+                name.GestureRecognizers.Add(tap);
+                return name;
+            });
             root.Children.Add(ServicesView);
 
             var commentsTitle = new Label { Text = "Müşteri Yorumları", FontAttributes = FontAttributes.Bold, FontSize = 20 };
@@ -85,6 +96,20 @@ namespace Dalvozo.Pages
 
             CommentsView = new CollectionView { HeightRequest = 400 };
             CommentsView.SetBinding(ItemsView.ItemsSourceProperty, "Comments");
+            CommentsView.ItemTemplate = new DataTemplate(() =>
+            {
+                var cell = new VerticalStackLayout { Padding = new Thickness(5) };
+                var yazar = new Label { FontAttributes = FontAttributes.Bold };
+                yazar.SetBinding(Label.TextProperty, "YorumcuAd");
+                var yildiz = new Label { TextColor = Colors.Orange };
+                yildiz.SetBinding(Label.TextProperty, "PuanStars");
+                var metin = new Label();
+                metin.SetBinding(Label.TextProperty, "Icerik");
+                cell.Children.Add(yazar);
+                cell.Children.Add(yildiz);
+                cell.Children.Add(metin);
+                return cell;
+            });
             root.Children.Add(CommentsView);
 
             root.Children.Add(new Label
@@ -237,80 +262,6 @@ namespace Dalvozo.Pages
         {
             // Assumes a running Application; a missing key makes the indexer throw.
             return Application.Current!.Resources[key];
-        }
-
-        private void LoadData()
-        {
-            var dashboard = DataService.GetMainDashboard();
-            KategoriPicker.ItemsSource = dashboard.Kategoriler;
-            // Setting the index raises SelectedIndexChanged, which runs UpdateServices, so
-            // ItemsSource must be assigned first or index 0 has nothing to point at.
-            KategoriPicker.SelectedIndex = 0;
-            UstalarList.ItemsSource = dashboard.Ustalar;
-            UpdateServices();
-            UpdateComments();
-            var summary = dashboard.Platform;
-            TotalUstaLabel.Text = summary.TotalUstaCount.ToString();
-            TotalServiceLabel.Text = summary.TotalServices.ToString();
-            TotalCommentLabel.Text = summary.TotalComments.ToString();
-            RequestsLabel.Text = summary.TotalRequests.ToString();
-            ActiveUsersLabel.Text = summary.ActiveUsers.ToString();
-            SatisfactionLabel.Text = summary.SatisfactionRate;
-            VisitorCountLabel.Text = $"👥 {summary.VisitorCount} ziyaretçi";
-        }
-
-        private void UpdateServices()
-        {
-            // With no selection the filter falls back to "Tümü", which shows every category; a
-            // category actually named "Tümü" would also show everything.
-            string category = KategoriPicker.SelectedItem?.ToString() ?? "Tümü";
-            // Services are filtered by category before ranking by View, so a category with fewer
-            // than six services shows fewer cards.
-            var services = DataService.GetServices()
-                .Where(s => category == "Tümü" || s.Category == category)
-                .OrderByDescending(s => s.View)
-                .Take(6)
-                .ToList();
-            ServicesView.ItemsSource = services;
-        }
-
-        private void UpdateComments()
-        {
-            // OrderByDescending is stable, so reviews with equal Puan keep the order GetComments
-            // returned them in; at most six are shown.
-            var featured = DataService.GetComments()
-                .OrderByDescending(c => c.Puan)
-                .Take(6)
-                .ToList();
-            CommentsView.ItemsSource = featured;
-        }
-
-        private void OnKategoriChanged(object? sender, EventArgs e)
-        {
-            UpdateServices();
-        }
-
-        private void OnUstaSelected(object? sender, SelectionChangedEventArgs e)
-        {
-            if (e.CurrentSelection.FirstOrDefault() is UstaDashboardModel usta)
-            {
-                // The selection is never cleared, so tapping the same usta again after returning
-                // raises no SelectionChanged and opens nothing.
-                Navigation.PushAsync(new UstalarPage(usta));
-            }
-        }
-
-        private async void OnWebsiteClicked(object? sender, EventArgs e)
-        {
-            try
-            {
-                await Launcher.OpenAsync("http://localhost:9090/dalvozo");
-            }
-            catch
-            {
-                // Any exception from opening the link lands here and only shows an alert.
-                await DisplayAlert("Uyarı", "Web sitesi açılamadı", "Tamam");
-            }
         }
     }
 }

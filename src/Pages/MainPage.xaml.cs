@@ -80,7 +80,7 @@ namespace Dalvozo.Pages
                 };
 
                 var content = new FormUrlEncodedContent(values);
-                var response = await client.PostAsync("https://dalvozo.example/api/register_mobile_user.php", content);
+                var response = await client.PostAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/register_mobile_user.php", content);
                 // The response body is read and discarded; the HTTP status is not checked, so a
                 // failed request looks the same as a successful one.
                 var _ = await response.Content.ReadAsStringAsync();
@@ -106,7 +106,7 @@ namespace Dalvozo.Pages
             try
             {
                 using HttpClient client = new();
-                var json = await client.GetStringAsync("https://dalvozo.example/api/kategoriler.php");
+                var json = await client.GetStringAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/kategoriler.php");
 
                 if (!LooksLikeJson(json))
                 {
@@ -153,7 +153,7 @@ namespace Dalvozo.Pages
             try
             {
                 using HttpClient client = new();
-                string url = $"https://dalvozo.example/api/ustalar.php?kategori_id={kategoriId}";
+                string url = $"{Sunucu.Adres("https://dalvozo.example")}/api/ustalar.php?kategori_id={kategoriId}";
                 string json = await client.GetStringAsync(url);
 
                 // Sunucu JSON dışında bir şey dönüyorsa direkt göster
@@ -238,7 +238,7 @@ namespace Dalvozo.Pages
             try
             {
                 using HttpClient client = new();
-                var json = await client.GetStringAsync("https://dalvozo.example/api/services.php");
+                var json = await client.GetStringAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/services.php");
 
                 if (!LooksLikeJson(json))
                 {
@@ -285,7 +285,7 @@ namespace Dalvozo.Pages
                     if (!string.IsNullOrWhiteSpace(item.Image) &&
                         !Uri.IsWellFormedUriString(item.Image, UriKind.Absolute))
                     {
-                        item.Image = "https://dalvozo.example/" + item.Image.TrimStart('/');
+                        item.Image = $"{Sunucu.Adres("https://dalvozo.example")}/" + item.Image.TrimStart('/');
                     }
                     Services.Add(item);
                 }
@@ -344,7 +344,7 @@ namespace Dalvozo.Pages
             try
             {
                 using HttpClient client = new();
-                var json = await client.GetStringAsync("https://dalvozo.example/api/comments.php");
+                var json = await client.GetStringAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/comments.php");
 
                 if (!LooksLikeJson(json))
                 {
@@ -411,7 +411,7 @@ namespace Dalvozo.Pages
             try
             {
                 using HttpClient client = new();
-                var json = await client.GetStringAsync("https://dalvozo.example/api/stats.php");
+                var json = await client.GetStringAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/stats.php");
 
                 // Unlike the other loaders there is no LooksLikeJson check; any parse failure, not
                 // only JsonException, is reported in the visitor label instead of an alert.

@@ -46,7 +46,7 @@ namespace Dalvozo.Pages
             try
             {
                 using var client = new HttpClient();
-                var response = await client.GetStringAsync($"https://hizmet.example/api/service_detail.php?id={id}");
+                var response = await client.GetStringAsync($"{Sunucu.Adres("https://hizmet.example")}/api/service_detail.php?id={id}");
                 // Matching is case-insensitive, so JSON keys such as "title" or "fiyat" still bind
                 // to these properties.
                 var detail = JsonSerializer.Deserialize<ServiceDetail>(response, _jsonOptions);
@@ -67,7 +67,7 @@ namespace Dalvozo.Pages
                 string img = detail.Image ?? string.Empty;
                 ServiceImage.Source = !string.IsNullOrWhiteSpace(img) && Uri.IsWellFormedUriString(img, UriKind.Absolute)
                     ? img
-                    : "https://hizmet.example/" + img.TrimStart('/');
+                    : $"{Sunucu.Adres("https://hizmet.example")}/" + img.TrimStart('/');
 
                 // Amaç
                 ServicePurpose.Text = string.IsNullOrWhiteSpace(detail.Purpose) ? "Açıklama yok." : detail.Purpose;

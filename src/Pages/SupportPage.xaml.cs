@@ -30,7 +30,7 @@ namespace Dalvozo.Pages
 
             try
             {
-                var response = await client.PostAsync("https://dalvozo.com/api/send_support.php", content);
+                var response = await client.PostAsync($"{Sunucu.Adres("https://dalvozo.com")}/api/send_support.php", content);
                 var result = await response.Content.ReadAsStringAsync();
 
                 var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };

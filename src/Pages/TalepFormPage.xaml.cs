@@ -36,7 +36,7 @@ namespace Dalvozo.Pages
             try
             {
                 using var client = new HttpClient();
-                string json = await client.GetStringAsync("https://dalvozo.com/api/kategoriler.php");
+                string json = await client.GetStringAsync($"{Sunucu.Adres("https://dalvozo.com")}/api/kategoriler.php");
 
                 // An empty body or an empty list returns early and keeps the previous categories
                 // and picker items unchanged.
@@ -171,7 +171,7 @@ namespace Dalvozo.Pages
                 };
 
                 using var content = new FormUrlEncodedContent(values);
-                var response = await client.PostAsync("https://dalvozo.com/api/talep_olustur.php", content);
+                var response = await client.PostAsync($"{Sunucu.Adres("https://dalvozo.com")}/api/talep_olustur.php", content);
                 var body = await response.Content.ReadAsStringAsync();
 
                 // Success is a substring test on the raw body, so it only matches when the server

@@ -39,7 +39,7 @@ namespace Dalvozo.Pages
                 string json = JsonSerializer.Serialize(data);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync("https://backend.example/api/usta_login.php", content);
+                var response = await client.PostAsync($"{Sunucu.Adres("https://backend.example")}/api/usta_login.php", content);
                 string result = await response.Content.ReadAsStringAsync();
 
                 // Deserializing an empty body would throw and fall into the connection-error

@@ -82,7 +82,7 @@ namespace Dalvozo.Pages
                 using HttpClient client = new HttpClient();
 
 
-                var resp1 = client.GetStringAsync($"https://dalvozo.example/api/usta_profile.php?usta_id={usta.Id}");
+                var resp1 = client.GetStringAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/usta_profile.php?usta_id={usta.Id}");
                 var jsonResponse = await resp1;
 
                 using JsonDocument doc = JsonDocument.Parse(jsonResponse);
@@ -196,7 +196,7 @@ namespace Dalvozo.Pages
                       new KeyValuePair<string, string>("puan", ((int)PuanSlider.Value).ToString())
                   });
 
-                var resp = await client.PostAsync("https://dalvozo.example/api/usta_yorum_post.php", content);
+                var resp = await client.PostAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/usta_yorum_post.php", content);
                 var responseString = await resp.Content.ReadAsStringAsync();
                 // Case-insensitive matching lets lowercase "success" and "message" fill Success
                 // and Message.

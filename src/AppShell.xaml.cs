@@ -1,0 +1,10 @@
+namespace Dalvozo
+{
+    public partial class AppShell : Shell
+    {
+        public AppShell()
+        {
+            InitializeComponent();
+        }
+    }
+}
