@@ -122,12 +122,12 @@ namespace Dalvozo.Stubs.Device
                     Olaylar.Add("Uygulama hatası: " + ex.Message);
                     calisti = true;
                 }
-                if (calisti || Volatile.Read(ref _httpIstekleri) > 0)
+                if (calisti || Volatile.Read(ref _httpIstekleri) > 0 || Ana.SuranIsler > 0 || ThreadPool.PendingWorkItemCount > 0)
                 {
                     sessiz.Restart();
                     continue;
                 }
-                if (kosul != null ? kosul() : sessiz.ElapsedMilliseconds >= 150)
+                if (kosul != null ? kosul() : sessiz.ElapsedMilliseconds >= 200)
                     return true;
             }
             return false;

@@ -33,6 +33,11 @@ namespace Dalvozo.Stubs.Device
 
         public IDispatcher? GetForCurrentThread() => this;
 
+        // Bitmemiş async void işleyiciler (dokunma, seçim olayları) sayısı
+        public int SuranIsler => Volatile.Read(ref _suranIsler);
+
+        private int _suranIsler;
+
         // Sıradaki işi en fazla bekleme süresi kadar bekleyip çalıştırır; iş yoksa false döner
         public bool BirIsCalistir(int beklemeMs) 
         {
@@ -61,6 +66,10 @@ namespace Dalvozo.Stubs.Device
             }
 
             public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() => Interlocked.Increment(ref _ana._suranIsler);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref _ana._suranIsler);
         }
 
         private class Zamanlayici : IDispatcherTimer

@@ -44,8 +44,8 @@ namespace Dalvozo.Tests
 
         public void Dispose()
         {
-            _sunucu?.StopAsync().GetAwaiter().GetResult();
             SynchronizationContext.SetSynchronizationContext(_oncekiBaglam);
+            _sunucu?.DisposeAsync().AsTask().Wait();
         }
     }
 
