@@ -34,6 +34,13 @@ namespace Dalvozo.Tests
         public Page Sayfa => Cihaz.GecerliSayfa!;
         public string Ekran => Cihaz.Ciz();
 
+        // Komutsuz başlatılan işler için: uygulama boşta kalana kadar çalıştırıp çizer
+        public string Bekle()
+        {
+            Assert.True(Cihaz.BosaKadarCalistir());
+            return Cihaz.Ciz();
+        }
+
         public string Komut(params string[] komutlar)
         {
             string ekran = "";
@@ -67,7 +74,7 @@ namespace Dalvozo.Tests
                 while (_dinleyici.IsListening)
                 {
                     var ctx = await _dinleyici.GetContextAsync();
-                    var govde = System.Text.Encoding.UTF8.GetBytes(cevap(ctx.Request.Url!.AbsolutePath));
+                    var govde = System.Text.Encoding.UTF8.GetBytes(cevap(ctx.Request.Url!.PathAndQuery));
                     await ctx.Response.OutputStream.WriteAsync(govde);
                     ctx.Response.Close();
                 }
