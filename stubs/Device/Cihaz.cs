@@ -25,8 +25,6 @@ namespace Dalvozo.Stubs.Device
         private int _cizilenOlay;
 
         public AnaIsParcacigi Ana { get; }
-        public Application Uygulama { get; }
-        public Window Pencere { get; }
         public Shell Kabuk { get; }
         public List<string> Uyarilar { get; } = new();
         public List<string> Olaylar { get; } = new();
@@ -41,13 +39,13 @@ namespace Dalvozo.Stubs.Device
 
             var mauiApp = MauiProgram.CreateMauiApp();
             _baglam = new MauiContext(new UyariServisleri(mauiApp.Services, UyariGoster));
-            Uygulama = (Application)mauiApp.Services.GetRequiredService<IApplication>();
-            Pencere = (Window)((IApplication)Uygulama).CreateWindow(new ActivationState(_baglam));
+            var uygulama = mauiApp.Services.GetRequiredService<IApplication>();
+            var pencere = (Window)uygulama.CreateWindow(new ActivationState(_baglam));
             var pencereHandler = new BosPencereHandler();
             pencereHandler.SetMauiContext(_baglam);
-            Pencere.Handler = pencereHandler;
+            pencere.Handler = pencereHandler;
 
-            Kabuk = (Shell)Pencere.Page!;
+            Kabuk = (Shell)pencere.Page!;
             Kabuk.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == nameof(Shell.CurrentState))
