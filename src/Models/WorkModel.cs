@@ -70,7 +70,8 @@ namespace Dalvozo.Models
                 if (string.IsNullOrWhiteSpace(_resimYolu))
                     return "dotnet_bot.png";
 
-                string cleanPath = _resimYolu;
+                // Baştaki eğik çizgi atılır; yoksa adreste çift eğik çizgi olur ve uploads/uploads düzelmez.
+                string cleanPath = _resimYolu.TrimStart('/');
 
                 // Absolute addresses keep only their path and are rehosted on the server's base address,
                 // dropping host and query. A value starting with "http" that is not a valid

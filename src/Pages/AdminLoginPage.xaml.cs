@@ -114,16 +114,23 @@ namespace Dalvozo.Pages
             try
             {
                 string token = await SecureStorage.GetAsync("admin_token") ?? string.Empty;
-                if (!string.IsNullOrEmpty(token))
+                try
                 {
-                    using var http = new System.Net.Http.HttpClient();
-                    http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-                    await http.PostAsync($"{Sunucu.Adres("https://panel.example")}/api/admin_logout.php", null);
+                    if (!string.IsNullOrEmpty(token))
+                    {
+                        using var http = new System.Net.Http.HttpClient();
+                        http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+                        await http.PostAsync($"{Sunucu.Adres("https://panel.example")}/api/admin_logout.php", null);
+                    }
                 }
-                // An empty string marks no session, and the IsNullOrEmpty check above relies on
-                // that, so a second Logout skips the server call.
-                await Microsoft.Maui.Storage.SecureStorage.SetAsync("admin_token", string.Empty);
-                await Microsoft.Maui.Controls.Shell.Current.GoToAsync("//AdminLoginPage");
+                finally
+                {
+                    // Sunucuya ulaşılamasa da oturum cihazda kapanır.
+                    // An empty string marks no session, and the IsNullOrEmpty check above relies on
+                    // that, so a second Logout skips the server call.
+                    await Microsoft.Maui.Storage.SecureStorage.SetAsync("admin_token", string.Empty);
+                    await Microsoft.Maui.Controls.Shell.Current.GoToAsync("//AdminLoginPage");
+                }
             }
             catch (Exception ex)
             {

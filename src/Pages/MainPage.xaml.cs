@@ -23,6 +23,7 @@ namespace Dalvozo.Pages
         };
 
         private List<Kategori> _categories = new();
+        private bool _cikisGonderildi;
 
         public MainPage()
         {
@@ -46,6 +47,18 @@ namespace Dalvozo.Pages
             // This runs every time the page leaves the screen, including when a profile or service
             // detail page is pushed on top, not only when the app closes.
             RegisterMobileUser("logout");
+            _cikisGonderildi = true;
+        }
+
+        // Sayfaya geri dönülünce çıkıştan sonra giriş yeniden gönderilir
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (_cikisGonderildi)
+            {
+                _cikisGonderildi = false;
+                RegisterMobileUser("login");
+            }
         }
 
         // --- Helpers ---
@@ -155,6 +168,8 @@ namespace Dalvozo.Pages
                 using HttpClient client = new();
                 string url = $"{Sunucu.Adres("https://dalvozo.example")}/api/ustalar.php?kategori_id={kategoriId}";
                 string json = await client.GetStringAsync(url);
+                // Bu arada başka kategori seçildiyse eski cevap listeyi ezmez
+                if (KategoriPicker.SelectedIndex != index) return;
 
                 // Sunucu JSON dışında bir şey dönüyorsa direkt göster
                 if (!LooksLikeJson(json))

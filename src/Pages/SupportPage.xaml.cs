@@ -59,11 +59,7 @@ namespace Dalvozo.Pages
         public class ApiResponse
         {
             public bool Success { get; set; }
-            /// <summary>
-            /// A missing "message" key keeps this empty string, which the ?? fallbacks do not
-            /// replace. Only an explicit JSON null triggers them.
-            /// </summary>
-            public string Message { get; set; } = string.Empty;
+            public string? Message { get; set; }
         }
     }
 }

@@ -84,7 +84,7 @@ namespace Dalvozo.Pages
     public class LoginResponse
     {
         public bool Success { get; set; }
-        public string Message { get; set; } = string.Empty;
+        public string? Message { get; set; }
         public int UstaId { get; set; }
         public string Ad { get; set; } = string.Empty;
         public string Soyad { get; set; } = string.Empty;

@@ -249,7 +249,7 @@ namespace Dalvozo.Pages
         public class ApiResponse
         {
             public bool Success { get; set; }
-            public string Message { get; set; } = string.Empty;
+            public string? Message { get; set; }
         }
     }
 }

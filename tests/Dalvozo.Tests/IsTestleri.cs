@@ -48,6 +48,9 @@ namespace Dalvozo.Tests
             Assert.Contains("Ortalama Puan: 4.0", ekran);
             Assert.Contains($"(resim {o.Adres}/uploads/bos.png)", ekran);
             Assert.Contains("İş iyi ama geç geldi.", ekran);
+            // Sunucu resim yolunu baştaki eğik çizgiyle de verebilir
+            ekran = o.Komut("back", "pick KategoriPicker 2", "select UstalarList 0");
+            Assert.Contains($"(resim {o.Adres}/uploads/bos.png)", ekran);
         }
 
         [Fact]
@@ -119,6 +122,8 @@ namespace Dalvozo.Tests
             o.Komut("select UstalarList 0");
             Assert.Equal("logout", Assert.Single(o.Depo.Cihazlar).Value);
             Assert.Equal(cihazId, Preferences.Get("DeviceId", ""));
+            o.Komut("back");
+            Assert.Equal("login", o.Depo.Cihazlar[cihazId]);
         }
 
         [Fact]
@@ -167,6 +172,12 @@ namespace Dalvozo.Tests
             o.Komut("tap Kapat", "tap Çıkış");
             Assert.IsType<AdminLoginPage>(o.Sayfa);
             Assert.Empty(o.Depo.Tokenlar);
+            Assert.Equal("", SecureStorage.GetAsync("admin_token").Result);
+            // Sunucuya ulaşılamasa da çıkış cihazda oturumu kapatır
+            o.Komut("type UsernameEntry admin", "type PasswordEntry dalvozo123", "tap Giriş Yap");
+            Environment.SetEnvironmentVariable("DALVOZO_API", "http://127.0.0.1:1");
+            Assert.Contains("!! Hata: Çıkış yapılamadı", o.Komut("tap Çıkış"));
+            Assert.IsType<AdminLoginPage>(o.Sayfa);
             Assert.Equal("", SecureStorage.GetAsync("admin_token").Result);
         }
 
