@@ -12,8 +12,8 @@ public partial class MainPage : ContentPage
         {
             var label = new Label
             {
-                FontSize = 12d,
-                TextColor = new Color(0.47058824f, 0.5647059f, 0.6117647f, 1f)
+                FontSize = 12,
+                TextColor = Color.FromArgb("#78909C")
             };
             // Binds the text to the item itself, so each item must be a string.
             label.SetBinding(Label.TextProperty, static (string item) => item);
