@@ -70,7 +70,7 @@ namespace Dalvozo.Pages
                     await SecureStorage.SetAsync("admin_token", token);
                     
                     // AdminDashboardTab'i görünür yap
-                    var appShell = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page as AppShell;
+                    var appShell = Application.Current?.Windows.FirstOrDefault()?.Page as AppShell;
                     var adminDashboardTab = appShell?.FindByName<ShellItem>("AdminDashboardTab");
                     if (adminDashboardTab != null)
                     {
@@ -118,8 +118,8 @@ namespace Dalvozo.Pages
                 {
                     if (!string.IsNullOrEmpty(token))
                     {
-                        using var http = new System.Net.Http.HttpClient();
-                        http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+                        using var http = new HttpClient();
+                        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
                         await http.PostAsync($"{Sunucu.Adres("https://panel.example")}/api/admin_logout.php", null);
                     }
                 }
@@ -128,15 +128,15 @@ namespace Dalvozo.Pages
                     // Sunucuya ulaşılamasa da oturum cihazda kapanır.
                     // An empty string marks no session, and the IsNullOrEmpty check above relies on
                     // that, so a second Logout skips the server call.
-                    await Microsoft.Maui.Storage.SecureStorage.SetAsync("admin_token", string.Empty);
-                    await Microsoft.Maui.Controls.Shell.Current.GoToAsync("//AdminLoginPage");
+                    await SecureStorage.SetAsync("admin_token", string.Empty);
+                    await Shell.Current.GoToAsync("//AdminLoginPage");
                 }
             }
             catch (Exception ex)
             {
                 // Logout is static and has no page of its own, so the alert goes through the first
                 // window's root page.
-                var page = Microsoft.Maui.Controls.Application.Current?.Windows.FirstOrDefault()?.Page;
+                var page = Application.Current?.Windows.FirstOrDefault()?.Page;
                 if (page != null)
                     await page.DisplayAlert("Hata", $"Çıkış yapılamadı: {ex.Message}", "Tamam");
             }
