@@ -219,9 +219,7 @@ namespace Dalvozo.Pages
                 
                 // Deserialize returns null for a JSON literal null; that case is treated as an
                 // empty list.
-                IEnumerable<UstaDashboardModel> ustalarToAdd = list ?? Enumerable.Empty<UstaDashboardModel>();
-
-                foreach (var u in ustalarToAdd)
+                foreach (var u in list ?? Enumerable.Empty<UstaDashboardModel>())
                 {
                     Ustalar.Add(u);
                 }
@@ -293,9 +291,7 @@ namespace Dalvozo.Pages
 
                 Services.Clear();
 
-                IEnumerable<ServiceItem> servicesToAdd = list ?? Enumerable.Empty<ServiceItem>();
-
-                foreach (var item in servicesToAdd)
+                foreach (var item in list ?? Enumerable.Empty<ServiceItem>())
                 {
                     if (!string.IsNullOrWhiteSpace(item.Image) &&
                         !Uri.IsWellFormedUriString(item.Image, UriKind.Absolute))
@@ -398,9 +394,7 @@ namespace Dalvozo.Pages
 
                 Comments.Clear();
                 
-                IEnumerable<YorumModel> yorumlarToAdd = list ?? Enumerable.Empty<YorumModel>();
-
-                foreach (var y in yorumlarToAdd)
+                foreach (var y in list ?? Enumerable.Empty<YorumModel>())
                 {
                     Comments.Add(y);
                 }

@@ -82,8 +82,7 @@ namespace Dalvozo.Pages
                 using HttpClient client = new HttpClient();
 
 
-                var resp1 = client.GetStringAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/usta_profile.php?usta_id={usta.Id}");
-                var jsonResponse = await resp1;
+                var jsonResponse = await client.GetStringAsync($"{Sunucu.Adres("https://dalvozo.example")}/api/usta_profile.php?usta_id={usta.Id}");
 
                 using JsonDocument doc = JsonDocument.Parse(jsonResponse);
                 var root = doc.RootElement;
@@ -230,7 +229,7 @@ namespace Dalvozo.Pages
         public class AssignedRequest
         {
             public int Id { get; set; }
-            public string Title { get; set; } = string.Empty;   // ✅ null uyarısı yok
+            public string Title { get; set; } = string.Empty;
             public string Musteri { get; set; } = string.Empty;
             public string Tarih { get; set; } = string.Empty;
             public string Durum { get; set; } = string.Empty;
